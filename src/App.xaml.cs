@@ -385,13 +385,16 @@ namespace ATran
 							if (!FindCertificate())
 							{
 								m_mainWindow.WriteToLogs("Vhodný certifikát nebyl nalezen.");
-								// This return ends the server loop, so later secondary instances
-								// can no longer connect.
-								return;
+								// Only this request is dropped; the loop waits for the next
+								// secondary instance.
+								continue;
 							}
 						}
 
-						m_mainWindow.WriteToLogs("Vyhledání certifikátu, nalezen: " + m_Cert.Subject + " SN: " + m_Cert.SerialNumber);
+						// Without Search_Cert_Startup m_Cert is still null here when an earlier
+						// search failed, and the loop must go on.
+						if (m_Cert != null)
+							m_mainWindow.WriteToLogs("Vyhledání certifikátu, nalezen: " + m_Cert.Subject + " SN: " + m_Cert.SerialNumber);
 						Thread workThread = new Thread(new ThreadStart(m_mainWindow.DoWorkThreadGetHTML));
 						workThread.Start();
 					}

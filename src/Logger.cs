@@ -153,6 +153,8 @@ namespace ATran
 					WriteSb(new StringBuilder(enterSeparator + " ********** Log Ended ****************"));
 					writer.Close();
 					writer = null;
+					// The length check stops with the writer, so it opens no new one after Close.
+					timerFileLengthCheck.Dispose();
 				}
 			}
 		}
@@ -195,6 +197,7 @@ namespace ATran
 
 					string oldPath = logPath;
 					string path = logPath;
+					bool baseCopyFailed = false;
 
 					// With logFileCount 4 the loop runs i = 4..0. It copies log3 to log4, log2 to
 					// log3, log1 to log2, and the base file to log1.
@@ -210,13 +213,13 @@ namespace ATran
 							// rotation.
 							if (File.Exists(oldPath)) CopyForEveryone(oldPath, path);
 						}
-						catch (Exception) { }
+						catch (Exception) { if (i == 1) baseCopyFailed = true; }
 					}
 
 
 					// append false truncates the base file after its contents were copied to
-					// suffix 1.
-					writer = GetStreamForEveryone(logPath, false);
+					// suffix 1. When that copy failed, the base file is kept and appended to.
+					writer = GetStreamForEveryone(logPath, baseCopyFailed);
 					writer.AutoFlush = true;
 					Log("AfterStartingLoggerDelete");
 				}
@@ -599,8 +602,8 @@ namespace ATran
 
 		public void Flush()
 		{
-			// Throws if called at an active level after Close has set writer to null.
-			if ((Level & LogLevel.Base) == LogLevel.Base) lock (this) writer.Flush();
+			// Does nothing after Close has set writer to null.
+			if ((Level & LogLevel.Base) == LogLevel.Base) lock (this) if (writer != null) writer.Flush();
 		}
 
 		/// <summary>
@@ -669,6 +672,7 @@ namespace ATran
 
 			Current.LogAdvanced(new object[] { "VMSize", myprocess.VirtualMemorySize64 });
 			Current.LogAdvanced(new object[] { "PMSize", myprocess.PrivateMemorySize64 });
+			myprocess.Dispose();
 		}
 
 		/// <summary>
@@ -677,7 +681,9 @@ namespace ATran
 		/// <param name="e"></param>
 		public void LogAllException(Exception e)
 		{
-			lock (this) writer.WriteLine(e.ToString());
+			// With no writer, before Initialize, without a log directory or after Close, the
+			// exception is not written and nothing is thrown.
+			lock (this) if (writer != null) writer.WriteLine(e.ToString());
 
 			StringBuilder sb = InitSb(" !E " + Environment.UserName + " ");
 

@@ -260,18 +260,28 @@ namespace ATran
 
             // Odeslání požadavku na autorizaci transakce
             WriteToLogs("Odeslání podepsaného HTML");
-            UserActionResponse userActionResponse = WSYourBank.userAction(userActionRequest);
+            try
+            {
+                UserActionResponse userActionResponse = WSYourBank.userAction(userActionRequest);
 
-            WriteToLogs("Návratový kód metody userAction: " + userActionResponse.result.code.ToString());
-            WriteToLogs("Návratová zpráva: " + userActionResponse.result.message);
+                WriteToLogs("Návratový kód metody userAction: " + userActionResponse.result.code.ToString());
+                WriteToLogs("Návratová zpráva: " + userActionResponse.result.message);
 
-            // On success the window is only hidden, while on error it is closed. This runs on the
-            // worker thread started by btnAccept_Click, so ShowErrorMessage marshals itself to the
-            // UI thread.
-            if (userActionResponse.result.code == 0)
-                ShowErrorMessage("", true, false);
-            else
-                ShowErrorMessage("Chyba při zpracování transakce " + App.m_transactionID + ": " + userActionResponse.result.message, false, true);
+                // On success the window is only hidden, while on error it is closed. This runs on the
+                // worker thread started by btnAccept_Click, so ShowErrorMessage marshals itself to the
+                // UI thread.
+                if (userActionResponse.result.code == 0)
+                    ShowErrorMessage("", true, false);
+                else
+                    ShowErrorMessage("Chyba při zpracování transakce " + App.m_transactionID + ": " + userActionResponse.result.message, false, true);
+            }
+            catch (Exception ex)
+            {
+                // A failed call is shown and closes the window like an error code; an exception
+                // left on this worker thread would end the process.
+                WriteToLogs("Chyba userAction: " + ex.Message);
+                ShowErrorMessage("Chyba při zpracování transakce " + App.m_transactionID + ": " + ex.Message, false, true);
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -513,15 +523,23 @@ namespace ATran
             userActionRequest.userName = App.m_nickname;
 
             // Odeslání požadavku na autorizaci transakce
-            UserActionResponse userActionResponse = WSYourBank.userAction(userActionRequest);
+            try
+            {
+                UserActionResponse userActionResponse = WSYourBank.userAction(userActionRequest);
 
-            WriteToLogs("Návratový kód metody userAction: " + userActionResponse.result.code.ToString());
-            WriteToLogs("Návratová zpráva: " + userActionResponse.result.message);
+                WriteToLogs("Návratový kód metody userAction: " + userActionResponse.result.code.ToString());
+                WriteToLogs("Návratová zpráva: " + userActionResponse.result.message);
 
-            if (userActionResponse.result.code == 0)
-                ShowErrorMessage("", true, false);
-            else
-                ShowErrorMessage("Chyba při odmítnutí transakce " + App.m_transactionID + ": " + userActionResponse.result.message, false, true);
+                if (userActionResponse.result.code == 0)
+                    ShowErrorMessage("", true, false);
+                else
+                    ShowErrorMessage("Chyba při odmítnutí transakce " + App.m_transactionID + ": " + userActionResponse.result.message, false, true);
+            }
+            catch (Exception ex)
+            {
+                WriteToLogs("Chyba userAction: " + ex.Message);
+                ShowErrorMessage("Chyba při odmítnutí transakce " + App.m_transactionID + ": " + ex.Message, false, true);
+            }
 
             // The window closes here whatever the result. On success, ShowErrorMessage has already
             // hidden it.
