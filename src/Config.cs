@@ -41,13 +41,9 @@ namespace ATran
 				if (string.IsNullOrEmpty(sInt))
 					return null;
 
-#pragma warning disable IDE0059 // Nevhodná přiřazená hodnota
 				// A non-numeric or out-of-range string falls into the catch and gives null, the
 				// same result as an empty input.
-				int? retval = 0;
-				retval = Convert.ToInt32(sInt);
-				return retval;
-#pragma warning restore IDE0059 // Nevhodná přiřazená hodnota
+				return Convert.ToInt32(sInt);
 			}
 			catch
 			{
