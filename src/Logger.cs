@@ -274,14 +274,7 @@ namespace ATran
 				catch { };
 
 			// This fixed format replaces DEFAULT_DATE_FORMAT.
-			level = "dd.MM.yyyy HH:mm:ss";
-			dateFormat = DEFAULT_DATE_FORMAT;
-
-			if (level != null)
-			{
-				try { dateFormat = level; }
-				catch { };
-			}
+			dateFormat = "dd.MM.yyyy HH:mm:ss";
 			
 			// AutoFlush writes each line right away, so entries survive a crash or
 			// Environment.Exit.
