@@ -62,7 +62,7 @@ namespace ATran
                 // reaches the card key that signed.
                 if (!App.Cache_PIN)
                 {
-                    WriteToLogs("Název kontejneru: " + Convert.ToString(App.strProviderInfo.pwszContainerName));
+                    WriteToLogs("Název kontejneru: " + App.strProviderInfo.pwszContainerName);
                     if (!PInvoke.CryptAcquireContext(ref csp, App.strProviderInfo.pwszContainerName, App.strProviderInfo.pwszProvName, App.strProviderInfo.dwProvType, 0))
                     {
                         WriteToLogs("Chyba: Vytvoření kontextu pro CSP " + App.strProviderInfo.pwszProvName + " se nezdařilo");
@@ -82,8 +82,8 @@ namespace ATran
                         // user just typed is used for this signature and then forgotten. The
                         // return values are not checked: a failed clear still returns the
                         // signature.
-                        bool ret = PInvoke.CryptSetProvParam(csp, uiSignaturePin, null, 0u);
-                        ret = PInvoke.CryptSetProvParam(csp, uiKeyExchangePin, null, 0u);
+                        PInvoke.CryptSetProvParam(csp, uiSignaturePin, null, 0u);
+                        PInvoke.CryptSetProvParam(csp, uiKeyExchangePin, null, 0u);
                     }
 
                     // The context is released whenever it was acquired. If CryptAcquireContext
