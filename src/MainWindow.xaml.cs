@@ -115,15 +115,15 @@ namespace ATran
             {
                 if (managementObject["ExecutablePath"] != null)
                 {
-                    string text = managementObject["ExecutablePath"].ToString();
-                    if (!text.Contains("ATran"))
+                    string executablePath = managementObject["ExecutablePath"].ToString();
+                    if (!executablePath.Contains("ATran"))
                     {
                         continue;
                     }
 
-                    string[] array = new string[2];
-                    managementObject.InvokeMethod("GetOwner", array);
-                    string text2 = String.Format("{0}: {1}", Path.GetFileName(text), array[0]);
+                    string[] owner = new string[2];
+                    managementObject.InvokeMethod("GetOwner", owner);
+                    string processOwner = String.Format("{0}: {1}", Path.GetFileName(executablePath), owner[0]);
                 }
             }
         }
