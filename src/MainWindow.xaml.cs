@@ -554,8 +554,8 @@ namespace ATran
             // window.
             btnAccept.IsEnabled = false;
 
-            System.Threading.Thread m_Thread = new System.Threading.Thread(SendSignedTransaction);
-            m_Thread.Start();
+            Thread workThread = new Thread(SendSignedTransaction);
+            workThread.Start();
         }
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
