@@ -180,7 +180,7 @@ namespace ATran
 
 				// The device id is taken from the certificate subject's CN, so this is done only
 				// when the certificate is looked up at startup.
-				m_deviceId = PrintCN(m_Cert.Subject);
+				m_deviceId = GetCN(m_Cert.Subject);
 				if (string.IsNullOrEmpty(m_deviceId))
 				{
 					MessageBox.Show("Nepodařilo se zjistit deviceId z CN certifikátu. Předmět: " + m_Cert.Subject, CAPTION, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -408,7 +408,7 @@ namespace ATran
 		/// Returns the text after the first "CN" up to the next comma. For "CN=DEV01, O=X" this
 		/// gives "DEV01". If there is no "CN", or on any exception, the whole subject is returned.
 		/// </summary>
-		public static string PrintCN(string p_Subject)
+		public static string GetCN(string p_Subject)
 		{
 			try
 			{

@@ -157,7 +157,7 @@ namespace ATran
             
                     // The deviceId is the CN of the certificate subject. An empty result stops the
                     // fetch with an error.
-                    App.m_deviceId = App.PrintCN(App.m_Cert.Subject);
+                    App.m_deviceId = App.GetCN(App.m_Cert.Subject);
 
                     if (string.IsNullOrEmpty(App.m_deviceId))
                     {
