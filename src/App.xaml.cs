@@ -17,7 +17,7 @@ namespace ATran
 		/// Filled by CheckCertificateOnCard with the key provider data of the last certificate
 		/// checked, whether or not that check succeeded.
 		/// </summary>
-		public static PInvoke.CRYPT_KEY_PROV_INFO strProviderInfo;
+		public static PInvoke.CRYPT_KEY_PROV_INFO m_ProviderInfo;
 
 		public static string m_LogDirectory = null;
 		public static bool m_writeToLogFile = false;
@@ -326,14 +326,14 @@ namespace ATran
 
 			// The struct's strings point into the buffer, so they are marshalled into managed
 			// strings before the buffer is freed.
-			strProviderInfo = (PInvoke.CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(buffer, typeof(PInvoke.CRYPT_KEY_PROV_INFO));
+			m_ProviderInfo = (PInvoke.CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(buffer, typeof(PInvoke.CRYPT_KEY_PROV_INFO));
 			Marshal.FreeHGlobal(buffer);
 			buffer = IntPtr.Zero;
 
 			IntPtr hProvider = IntPtr.Zero;
 			// CRYPT_SILENT makes the call fail instead of prompting, so a missing card gives false
 			// rather than a dialog.
-			if (!PInvoke.CryptAcquireContext(ref hProvider, strProviderInfo.pwszContainerName, strProviderInfo.pwszProvName, strProviderInfo.dwProvType, (int)PInvoke.CRYPT_SILENT))
+			if (!PInvoke.CryptAcquireContext(ref hProvider, m_ProviderInfo.pwszContainerName, m_ProviderInfo.pwszProvName, m_ProviderInfo.dwProvType, (int)PInvoke.CRYPT_SILENT))
 			{
 				return false;
 			}

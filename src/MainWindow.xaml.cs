@@ -62,10 +62,10 @@ namespace ATran
                 // reaches the card key that signed.
                 if (!App.Cache_PIN)
                 {
-                    WriteToLogs("Název kontejneru: " + App.strProviderInfo.pwszContainerName);
-                    if (!PInvoke.CryptAcquireContext(ref csp, App.strProviderInfo.pwszContainerName, App.strProviderInfo.pwszProvName, App.strProviderInfo.dwProvType, 0))
+                    WriteToLogs("Název kontejneru: " + App.m_ProviderInfo.pwszContainerName);
+                    if (!PInvoke.CryptAcquireContext(ref csp, App.m_ProviderInfo.pwszContainerName, App.m_ProviderInfo.pwszProvName, App.m_ProviderInfo.dwProvType, 0))
                     {
-                        WriteToLogs("Chyba: Vytvoření kontextu pro CSP " + App.strProviderInfo.pwszProvName + " se nezdařilo");
+                        WriteToLogs("Chyba: Vytvoření kontextu pro CSP " + App.m_ProviderInfo.pwszProvName + " se nezdařilo");
                         int iErrCode = Marshal.GetLastWin32Error();
                         WriteToLogs("Kód chyby: " + iErrCode);
                         Exception ex = Marshal.GetExceptionForHR(iErrCode);
