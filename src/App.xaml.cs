@@ -458,7 +458,6 @@ namespace ATran
 
 			if (sInput.Contains("nickname="))
 			{
-				m_nickname = sInput;
 				index = sInput.IndexOf("nickname");
 				part = sInput.Substring(index);
 
