@@ -203,7 +203,7 @@ namespace ATran
                 WriteToLogs("Návratový kód metody getTransaction: " + transactionResponse.result.code.ToString());
                 WriteToLogs("Návratová zpráva: " + transactionResponse.result.message);
                 // m_htmlRaw is set only when the code is 0. Any other code leaves it null, which
-                // SignData then signs as empty content.
+                // ContentInfo refuses, so SignData then shows an error and signs nothing.
                 if (transactionResponse.result.code == 0)
                 {
                     m_htmlRaw = transactionResponse.htmlPreview;
