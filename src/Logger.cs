@@ -153,7 +153,8 @@ namespace ATran
 					WriteSb(new StringBuilder(enterSeparator + " ********** Log Ended ****************"));
 					writer.Close();
 					writer = null;
-					// The length check stops with the writer, so it opens no new one after Close.
+					// The length check stops with the writer. Only a check already waiting for
+					// this lock can still run after Close.
 					timerFileLengthCheck.Dispose();
 				}
 			}
